@@ -98,7 +98,7 @@ partial class SavedViewApplyForm : Bentley.MicroStation.WinForms.Adapter
     /// Refreshes the controls from the user preferences whenever the form becomes visible.
     /// </summary>
     /// <param name="args">the event arguments</param>
-    public override void OnVisibleChanged(EventArgs args)
+    protected override void OnVisibleChanged(EventArgs args)
     {
         if (this.Visible)
         {

@@ -34,32 +34,39 @@ internal partial class Module1
 	private const int WStringCapacityOffset = 24;
 	private const uint WStringLocalCapacity = 8;
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void SetSource(NamedViewToolManager* manager, NamedViewToolManager.SourceType source, [MarshalAs(UnmanagedType.U1)] bool forceRefresh);
+	public static unsafe void SetSource(NamedViewToolManager* manager, NamedViewToolManager.SourceType source, [MarshalAs(UnmanagedType.U1)] bool forceRefresh)
+	{
+		NamedViewToolManager.SourceType* currentSource = (NamedViewToolManager.SourceType*)manager;
+		if (source == *currentSource && !forceRefresh)
+			return;
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void SetSource(NamedViewToolManager* manager, NamedViewToolManager.SourceType source);
+		*currentSource = source;
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe NamedViewRowData* GetRowData(listRow* row);
+		// Refresh the saved views from the active node.
+		RegionEnumGcSlot* regionSlot = RegionListSlot(manager);
+		FreeRegionEnumSlot(regionSlot);
+		AllocRegionEnumSlot(regionSlot, CollectRegionLinks(manager, GetNodeSlot(ActiveNodeSlot(manager))));
+	}
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	public static unsafe void SetSource(NamedViewToolManager* manager, NamedViewToolManager.SourceType source)
+	{
+		SetSource(manager, source, false);
+	}
+
+	public static unsafe NamedViewRowData* GetRowData(listRow* row)
+	{
+		return (NamedViewRowData*)row->AppData;
+	}
+
+	[DllImport("msvcrt", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void* OperatorNew(uint size);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt", EntryPoint = "free", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void OperatorDelete(void* memory);
-
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe int msDgnFile_release(Bentley.DgnFile* dgnFile);
 
 	private static unsafe GCHandle HandleAt(void* slot)
 	{
