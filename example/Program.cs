@@ -1,6 +1,8 @@
 // The start: does MicroStation's part for the Named View tool. It opens a session of design files,
 // sets the active project's link tree, and then acts as the user, printing what comes back.
 using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
 
 using Bentley.DesignLinks;
 using Bentley.DesignLinks.Adapter;
@@ -50,6 +52,52 @@ internal static class Program
 		return project;
 	}
 
+	/// <summary>
+	/// Makes a list row for each saved view of the manager, as the native list does: a row listener
+	/// holding the view's link hands it to the row's data. Gives each row's file, model and view.
+	/// </summary>
+	internal static unsafe List<string> ListRows(NamedViewToolManager* manager)
+	{
+		List<string> rows = new List<string>();
+		IEnumerator<IRegionLink> views = Module1.GetRegionList(manager);
+		if (null == views)
+			return rows;
+
+		byte* rowData = (byte*)Marshal.AllocHGlobal(sizeof(NamedViewRowData));
+		byte* listener = (byte*)Marshal.AllocHGlobal(sizeof(LinkTreeCreateRowListener));
+		listRow row = new listRow();
+		row.AppData = rowData;
+		Module1.AllocNullLinkSlot((NativeValue*)(rowData + 176));
+		for (views.Reset(); views.MoveNext(); )
+		{
+			Module1.AllocRegionSlot((RegionGcSlot*)(listener + 4), views.Current);
+			Module1.OnCreateRow((LinkTreeCreateRowListener*)listener, &row);
+			Module1.FreeLinkSlot((NativeValue*)(listener + 4));
+
+			ILink link = Module1.GetRowLink((NativeValue*)(rowData + 176));
+			rows.Add(((IMonikerDescriptor)link).GetPath() + " | " + ((IModelDescriptor)link).GetModelName() + " | " + ((IRegionDescriptor)link).GetTargetName());
+		}
+		Module1.FreeLinkSlot((NativeValue*)(rowData + 176));
+		Marshal.FreeHGlobal((IntPtr)rowData);
+		Marshal.FreeHGlobal((IntPtr)listener);
+		rows.Sort();
+		return rows;
+	}
+
+	internal static unsafe void SelectLinkNodeByPath(NamedViewToolManager* manager, string path)
+	{
+		IntPtr ansiPath = Marshal.StringToHGlobalAnsi(path);
+		Module1.SelectLinkNodeByPath(manager, (sbyte*)ansiPath);
+		Marshal.FreeHGlobal(ansiPath);
+	}
+
+	private static unsafe void PrintSource(NamedViewToolManager* manager)
+	{
+		Console.WriteLine("Source {0}, node selected: {1}; saved views:", *(NamedViewToolManager.SourceType*)manager, Module1.HasLinkTreeNode(manager));
+		foreach (string row in ListRows(manager))
+			Console.WriteLine("  " + row);
+	}
+
 	private static void PrintNode(ILinkTreeNode node, string indent)
 	{
 		Console.WriteLine(indent + node.GetName());
@@ -67,7 +115,26 @@ internal static class Program
 		NamedViewToolManager* manager = Module1.GetNamedViewToolManager();
 		Console.WriteLine("Named view tool manager created; source {0}", *(NamedViewToolManager.SourceType*)manager);
 
-		Console.WriteLine("Named view link tree:");
-		PrintNode(new NamedViewLinkTreeCreator().LinkTree.GetRoot(), "  ");
+		// The user opens the Design Links picker and picks the active file.
+		Module1.ShowDesignLinksPicker(manager);
+		Console.WriteLine("Design Links picker:");
+		PrintNode(DesignLinksPicker.ProjectIndexPopup.Tree.GetRoot(), "  ");
+		DesignLinksPicker.ProjectIndexPopup.PickNode("Saved Views/Active File (Site.dgn)");
+		PrintSource(manager);
+
+		Console.WriteLine("Select {0}/Drawings:", ProjectName);
+		SelectLinkNodeByPath(manager, ProjectName + "/Drawings");
+		PrintSource(manager);
+		Console.WriteLine("Select {0}/Nowhere, which is not in the tree:", ProjectName);
+		SelectLinkNodeByPath(manager, ProjectName + "/Nowhere");
+		PrintSource(manager);
+
+		Module1.CloseDesignLinksPopups(manager);
+		Console.WriteLine("Design Links picker closed: {0}", null == DesignLinksPicker.ProjectIndexPopup);
+
+		Console.WriteLine("The active project changes:");
+		((LinkManager)DesignLinks.GetManager()).SetActiveProject(new LinkTree(LinkTreeKey.Project, "Quay Project", null));
+		Module1.RefreshSourceType(manager);
+		PrintSource(manager);
 	}
 }
