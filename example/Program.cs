@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 
 using Bentley.DesignLinks;
 using Bentley.DesignLinks.Adapter;
@@ -91,6 +92,20 @@ internal static class Program
 		Marshal.FreeHGlobal(ansiPath);
 	}
 
+	/// <summary>
+	/// The user starts Apply Saved View on a saved view of a design file: the tool is created, its form
+	/// shown in the tool settings window and its prompt printed. Gives the form.
+	/// </summary>
+	internal static unsafe SavedViewApplyForm StartApplySavedView(string viewName, string fileName, bool fromFile)
+	{
+		Bentley.WString view = new Bentley.WString(viewName);
+		Bentley.WString file = new Bentley.WString(fileName);
+		ApplySavedViewTool* tool = (ApplySavedViewTool*)(fromFile ? Module1.CreateApplySavedViewToolForFile(&view, &file) : Module1.CreateApplySavedViewTool(&view, &file));
+		Module1.ShowApplySavedViewForm(tool);
+		Module1.PrintApplyPrompt(tool);
+		return Module1.GetApplyFormInstance((ApplyFormGcSlot*)((byte*)tool + 256));
+	}
+
 	private static unsafe void PrintSource(NamedViewToolManager* manager)
 	{
 		Console.WriteLine("Source {0}, node selected: {1}; saved views:", *(NamedViewToolManager.SourceType*)manager, Module1.HasLinkTreeNode(manager));
@@ -136,5 +151,8 @@ internal static class Program
 		((LinkManager)DesignLinks.GetManager()).SetActiveProject(new LinkTree(LinkTreeKey.Project, "Quay Project", null));
 		Module1.RefreshSourceType(manager);
 		PrintSource(manager);
+
+		// The form stays on screen until the user closes it.
+		Application.Run(StartApplySavedView("lobby", "Plans.dgn", false));
 	}
 }

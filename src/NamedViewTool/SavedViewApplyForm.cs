@@ -233,7 +233,7 @@ partial class SavedViewApplyForm : Bentley.MicroStation.WinForms.Adapter
         drawingSeperator.Dock = DockStyle.Fill;
         drawingSeperator.Margin = new Padding(0, 3, 0, 4);
         ControlUtilities.SetFixedHeight(drawingSeperator, 1);   // line with a height of 1 can be used as a separator
-        tableLayoutPanel.SetColumnSpan(drawingSeperator, 2);
+        toggleHolder.SetColumnSpan(drawingSeperator, 2);
 
         ConfigureIconToggle(this.m_cameraPositionToggle, "Camera", GetLocalizedString("Camera"));
         this.m_cameraPositionToggle.ToggleStateChanged += new EventHandler(OnCameraPositionToggleStateChanged);
