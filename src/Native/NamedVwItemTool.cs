@@ -12,7 +12,7 @@ internal partial class Module1
 	private const int ScopedStringNullFlagOffset = 4;
 	private const int ScopedStringValueOffset = 8;
 	private const int ScopedStringAnsiOffset = 12;
-	private const int ScopedStringUnicodeOffset = 16;
+	private const int ScopedStringUnicodeOffset = 20;
 
 	private const int CreateMethodOffset = 1068;
 	private const int ClipOptionsOffset = 1072;
@@ -94,13 +94,13 @@ internal partial class Module1
 		if (*(data + ScopedStringNullFlagOffset) != 0)
 			return IntPtr.Zero;
 
-		if (0 == *(int*)(data + ScopedStringAnsiOffset))
+		if (IntPtr.Zero == *(IntPtr*)(data + ScopedStringAnsiOffset))
 		{
 			IntPtr ansiString = Marshal.StringToHGlobalAnsi(GetGcHandleString((GcHandleSlot*)(data + ScopedStringValueOffset)));
-			*(int*)(data + ScopedStringAnsiOffset) = (int)ansiString;
+			*(IntPtr*)(data + ScopedStringAnsiOffset) = ansiString;
 		}
 
-		return new IntPtr(*(int*)(data + ScopedStringAnsiOffset));
+		return *(IntPtr*)(data + ScopedStringAnsiOffset);
 	}
 
 	internal static unsafe sbyte* GetAnsiString(Bentley.Interop.ScopedString* scopedString)
@@ -117,13 +117,13 @@ internal partial class Module1
 		if (*(data + ScopedStringNullFlagOffset) != 0)
 			return null;
 
-		if (0 == *(int*)(data + ScopedStringUnicodeOffset))
+		if (IntPtr.Zero == *(IntPtr*)(data + ScopedStringUnicodeOffset))
 		{
 			IntPtr unicodeString = Marshal.StringToHGlobalUni(GetGcHandleString((GcHandleSlot*)(data + ScopedStringValueOffset)));
-			*(int*)(data + ScopedStringUnicodeOffset) = (int)unicodeString;
+			*(IntPtr*)(data + ScopedStringUnicodeOffset) = unicodeString;
 		}
 
-		return (char*)*(int*)(data + ScopedStringUnicodeOffset);
+		return (char*)*(IntPtr*)(data + ScopedStringUnicodeOffset);
 	}
 
 	/*----------------------------------------------------------------------+
