@@ -1,7 +1,6 @@
 // Stand-in for the host's native MDL functions that the add-in calls as Module1 members.
 // Compiled into the add-in (see src/NamedViewTool.csproj); everything else of the host is in stubs/.
 using System;
-using System.Runtime.InteropServices;
 
 namespace Bentley.Geometry { }
 namespace Bentley.MicroStation.Interop { }
@@ -46,8 +45,8 @@ internal partial class Module1
 
 	private static unsafe void* AllocZeroed(int size)
 	{
-		IntPtr memory = Marshal.AllocHGlobal(size);
-		Marshal.Copy(new byte[size], 0, memory, size);
-		return memory.ToPointer();
+		void* memory = OperatorNew((uint)size);
+		ZeroMemory(memory, (uint)size);
+		return memory;
 	}
 }
