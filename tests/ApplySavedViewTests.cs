@@ -102,8 +102,11 @@ public unsafe class ApplySavedViewTests : IDisposable
 		Assert.Equal(3, *Flags & 15);
 		windowModes.SelectedIndex = 0;
 		*Flags |= 1 << 5;
+		int visibleChanges = 0;
+		m_form.VisibleChanged += delegate { ++visibleChanges; };
 		m_form.Hide();
 		m_form.Show();
+		Assert.Equal(2, visibleChanges);
 		Assert.Equal(0, windowModes.SelectedIndex);
 		Assert.True(Get<IconToggle>("m_viewAttributesToggle").Toggled);
 	}

@@ -45,9 +45,16 @@ public unsafe class LinkTreeTests
 		Assert.Equal(ActiveFileViews, Program.ListRows(m_manager));
 	}
 
+	/// <summary>A model link that provides no bookmarks.</summary>
+	private class PlainModelLink : Link, IModelLink
+	{
+		public PlainModelLink() : base("Plain") { }
+	}
+
 	[Fact]
 	public void SelectingAFolderCollectsItsNamedViewsOnce()
 	{
+		m_project.CreateLeaf(new PlainModelLink(), m_linkManager, (ILinkTreeBranch)m_project.FindNode("Harbour Project/Drawings", false));
 		Program.SelectLinkNodeByPath(m_manager, "Harbour Project/Drawings");
 
 		Assert.Equal(new[] { "Archive.dgn | Default | Key Plan", "Details.dgn | Sections | Section A", "Details.dgn | Sections | Section B",
@@ -83,6 +90,11 @@ public unsafe class LinkTreeTests
 		Assert.Same(views, Module1.GetRegionList(m_manager));
 		Program.SelectLinkNodeByPath(m_manager, "Harbour Project/Drawings");
 		Assert.NotSame(views, Module1.GetRegionList(m_manager));
+
+		// A cleared selection takes the next node, whatever it was before.
+		Module1.SelectLinkNode(m_manager, null);
+		Program.SelectLinkNodeByPath(m_manager, "Harbour Project/Review");
+		Assert.Equal(new[] { "Plans.dgn | Ground Floor | Lobby", "Site.dgn | Default | Overview" }, Program.ListRows(m_manager));
 	}
 
 	[Fact]

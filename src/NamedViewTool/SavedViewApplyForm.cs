@@ -100,6 +100,7 @@ partial class SavedViewApplyForm : Bentley.MicroStation.WinForms.Adapter
     /// <param name="args">the event arguments</param>
     protected override void OnVisibleChanged(EventArgs args)
     {
+        base.OnVisibleChanged(args);
         if (this.Visible)
         {
             UpdateControlValues();

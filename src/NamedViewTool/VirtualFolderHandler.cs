@@ -49,7 +49,8 @@ class VirtualFolderHandler : ILinkTreeTemplate, ILinkTreeNodeMatch
         }
 
 
-        string id = provider.GetBookmarkTreeIdentifier();
+        // A model link that is no bookmark provider has no bookmark tree to load.
+        string id = (null == provider) ? null : provider.GetBookmarkTreeIdentifier();
         if (null == id) return null;
 
         // Don't process the folder if we've seen it before.

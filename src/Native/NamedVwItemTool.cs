@@ -176,7 +176,7 @@ internal partial class Module1
 	{
 		if (null == treeNode)
 		{ // Clear the selection.
-			SetSource(manager, NamedViewToolManager.SourceType.NONE);
+			ClearLinkTreeNode(manager);
 			return;
 		}
 
