@@ -68,17 +68,17 @@ internal static class Program
 		byte* listener = (byte*)Marshal.AllocHGlobal(sizeof(LinkTreeCreateRowListener));
 		listRow row = new listRow();
 		row.AppData = rowData;
-		Module1.AllocNullLinkSlot((NativeValue*)(rowData + 176));
+		Module1.AllocNullLinkSlot((LinkGcSlot*)(rowData + 176));
 		for (views.Reset(); views.MoveNext(); )
 		{
 			Module1.AllocRegionSlot((RegionGcSlot*)(listener + 4), views.Current);
 			Module1.OnCreateRow((LinkTreeCreateRowListener*)listener, &row);
-			Module1.FreeLinkSlot((NativeValue*)(listener + 4));
+			Module1.FreeLinkSlot((LinkGcSlot*)(listener + 4));
 
-			ILink link = Module1.GetRowLink((NativeValue*)(rowData + 176));
+			ILink link = Module1.GetRowLink((LinkGcSlot*)(rowData + 176));
 			rows.Add(((IMonikerDescriptor)link).GetPath() + " | " + ((IModelDescriptor)link).GetModelName() + " | " + ((IRegionDescriptor)link).GetTargetName());
 		}
-		Module1.FreeLinkSlot((NativeValue*)(rowData + 176));
+		Module1.FreeLinkSlot((LinkGcSlot*)(rowData + 176));
 		Marshal.FreeHGlobal((IntPtr)rowData);
 		Marshal.FreeHGlobal((IntPtr)listener);
 		rows.Sort();

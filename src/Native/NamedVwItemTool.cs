@@ -156,7 +156,7 @@ internal partial class Module1
 		if (null == rowData)
 			return;
 
-		SetRowLink((NativeValue*)((byte*)rowData + RowDataLinkOffset), (NativeValue*)((byte*)listener + RowListenerLinkOffset));
+		SetRowLink((LinkGcSlot*)((byte*)rowData + RowDataLinkOffset), (LinkGcSlot*)((byte*)listener + RowListenerLinkOffset));
 	}
 
 	/*----------------------------------------------------------------------+
@@ -321,25 +321,25 @@ internal partial class Module1
 	}
 
 	[System.Diagnostics.DebuggerStepThrough]
-	internal static unsafe NativeValue* AllocNullLinkSlot(NativeValue* slot)
+	internal static unsafe LinkGcSlot* AllocNullLinkSlot(LinkGcSlot* slot)
 	{
 		StoreNewHandle(slot, null);
 		return slot;
 	}
 
-	internal static unsafe NativeValue* CopyLinkSlot(NativeValue* target, NativeValue* source)
+	internal static unsafe LinkGcSlot* CopyLinkSlot(LinkGcSlot* target, LinkGcSlot* source)
 	{
 		StoreNewHandle(target, HandleAt(source).Target);
 		return target;
 	}
 
 	[System.Diagnostics.DebuggerStepThrough]
-	internal static unsafe void FreeLinkSlot(NativeValue* slot)
+	internal static unsafe void FreeLinkSlot(LinkGcSlot* slot)
 	{
 		FreeHandleAt(slot);
 	}
 
-	internal static unsafe NativeValue* SetRowLink(NativeValue* target, NativeValue* source)
+	internal static unsafe LinkGcSlot* SetRowLink(LinkGcSlot* target, LinkGcSlot* source)
 	{
 		ILink link = GetRowLink(source);
 		GCHandle handle = HandleAt(target);
@@ -347,7 +347,7 @@ internal partial class Module1
 		return target;
 	}
 
-	internal static unsafe ILink GetRowLink(NativeValue* slot)
+	internal static unsafe ILink GetRowLink(LinkGcSlot* slot)
 	{
 		return (ILink)HandleAt(slot).Target;
 	}

@@ -45,7 +45,7 @@ internal struct ApplySavedViewTool { }
 internal struct NativeWString { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct NativeValue { }
+internal struct LinkGcSlot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct GcHandleSlot { }
