@@ -32,10 +32,10 @@ class NamedViewLinkCollector : LinkCollectorTemplate
     public override IEnumerator<ILinkTreeNode> Collect(ILink link, LinkTreeTransformer transformer, ILinkTreeBranch proxyParent, ILinkTree treeProxy)
     {
         IRegionLink region = link as IRegionLink;
-        ILinkTree tree = ((ILink)region).GetTreeNode().GetTree();
-        if (null == tree.GetBookmarkProviderNode() && !((ILink)region).IsTargetValid())
+        ILinkTree tree = region.GetTreeNode().GetTree();
+        if (null == tree.GetBookmarkProviderNode() && !region.IsTargetValid())
         {
-            DesignLinks.GetManager().CopyOutDocument((ILink)region);
+            DesignLinks.GetManager().CopyOutDocument(region);
         }
 
         if (RegionType.NamedView == ((IRegionDescriptor)region).GetTargetType())

@@ -321,7 +321,7 @@ partial class SavedViewApplyForm : Bentley.MicroStation.WinForms.Adapter
     /// </summary>
     public unsafe void SetFocus()
     {
-        Module1.mdlWindow_setInputFocus((mswindow*)Module1.mdlDialog_getToolSettings(), 1, 0);
+        Module1.mdlWindow_setInputFocus(Module1.mdlDialog_getToolSettings(), 1, 0);
         this.m_savedViewComboBox.Focus();
     }
 

@@ -209,10 +209,10 @@ internal partial class Module1
 		VirtualFolderHandler virtualFolderHandler = new VirtualFolderHandler();
 
 		linkTransformer.AddTemplate(new LinkTypeSelector(typeof(IRegionLink)), linkCollector);
-		linkTransformer.AddTemplate(virtualFolderHandler as ILinkTreeNodeMatch, virtualFolderHandler);
+		linkTransformer.AddTemplate(virtualFolderHandler, virtualFolderHandler);
 
 		// Walk the entire tree of the active project node.
-		linkTransformer.ApplyAll(GetNodeSlot(ActiveNodeSlot(manager)), (ILinkTreeBranch)null, (ILinkTree)null);
+		linkTransformer.ApplyAll(GetNodeSlot(ActiveNodeSlot(manager)), null, null);
 
 		return linkCollector.Regions;
 	}
@@ -503,7 +503,7 @@ internal partial class Module1
 
 		SetApplyForm(formSlot, new SavedViewApplyForm(new string(viewName), new string(fileName)));
 
-		GetApplyFormInstance(formSlot).AttachToToolSettings((Bentley.ResourceManagement.IMatchLifetime)null);
+		GetApplyFormInstance(formSlot).AttachToToolSettings(null);
 
 		if (1 == *(int*)(data + ApplyOptionsOffset))
 		{
