@@ -505,7 +505,7 @@ internal partial class Module1
 
 		GetApplyFormInstance(formSlot).AttachToToolSettings(null);
 
-		if (1 == *(int*)(data + ApplyOptionsOffset))
+		if (ToolCreateType.ApplyOptions == *(ToolCreateType*)(data + ApplyOptionsOffset))
 		{
 			GetApplyFormInstance(formSlot).SetApplyModel(false);
 			GetApplyFormInstance(formSlot).DisableApplyModel();
