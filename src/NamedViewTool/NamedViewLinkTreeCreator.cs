@@ -45,8 +45,7 @@ partial class NamedViewLinkTreeCreator
         
         //Create the link tree.
         string linkTreeName;
-        string rootName =  Module1.GetResourceString(RootNameStringId);
-        m_linkTree = new LinkTree(LinkTreeKey.NamedViewLoad, rootName, ActiveFileName);
+        m_linkTree = new LinkTree(LinkTreeKey.NamedViewLoad, Module1.GetResourceString(RootNameStringId), ActiveFileName);
         ILinkTreeBranch branch = m_linkTree.CreateBranch(root.GetLinkSet(), root.GetHandler(), null);
         m_linkTree.SetRoot(branch);
 

@@ -124,8 +124,7 @@ partial class SavedViewApplyForm : Bentley.MicroStation.WinForms.Adapter
         iconToggle.ButtonText = textKey;
         iconToggle.CheckedPresentationMode = CheckedPresentationMode.UsePushedInBorder;
         iconToggle.Dock = DockStyle.Fill;
-        Padding margin = new Padding(0, 0, 1, 1);
-        iconToggle.Margin = margin;
+        iconToggle.Margin = new Padding(0, 0, 1, 1);
     } // ConfigureIconToggle
 
     /// <summary>
@@ -430,27 +429,24 @@ partial class SavedViewApplyForm : Bentley.MicroStation.WinForms.Adapter
         int totalWidth = Max(column1Widths) + Max(column2Widths) + outerPadding.Horizontal + 12; // + 12 for slop 
         
         // height = 4 controls + 3 seperator + check box + combo box + outer padding
-        Padding padding = this.Padding;
         int totalHeight = this.m_windowToggle.Height * 4 + 24 + this.m_applyAllCheckBox.Height + this.m_savedViewComboBox.Height;
-        int totalPaddedHeight = padding.Vertical + totalHeight;
+        int totalPaddedHeight = outerPadding.Vertical + totalHeight;
 
-        Size panelSize = new Size(totalWidth, totalPaddedHeight);
-        return panelSize;
+        return new Size(totalWidth, totalPaddedHeight);
 
     }// ComputeMinimumContentSize
     /// <summary>
     /// Returns the largest of a set of integers.
     /// </summary>
-    /// <param name="params">an integer array</param>
+    /// <param name="values">an integer array</param>
     /// <returns>the largest int in the array</returns>
-    private int Max(params int[] @params)
+    private int Max(params int[] values)
     {
         int best = -Int32.MaxValue;
 
-        int length = @params.Length;
-        for (int i = 0; i < length; ++i)
+        for (int i = 0; i < values.Length; ++i)
         {
-            int current = @params[i];
+            int current = values[i];
 
             if (current > best)
                 best = current;

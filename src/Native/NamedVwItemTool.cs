@@ -96,8 +96,7 @@ internal partial class Module1
 
 		if (IntPtr.Zero == *(IntPtr*)(data + ScopedStringAnsiOffset))
 		{
-			IntPtr ansiString = Marshal.StringToHGlobalAnsi(GetGcHandleString((GcHandleSlot*)(data + ScopedStringValueOffset)));
-			*(IntPtr*)(data + ScopedStringAnsiOffset) = ansiString;
+			*(IntPtr*)(data + ScopedStringAnsiOffset) = Marshal.StringToHGlobalAnsi(GetGcHandleString((GcHandleSlot*)(data + ScopedStringValueOffset)));
 		}
 
 		return *(IntPtr*)(data + ScopedStringAnsiOffset);
@@ -119,8 +118,7 @@ internal partial class Module1
 
 		if (IntPtr.Zero == *(IntPtr*)(data + ScopedStringUnicodeOffset))
 		{
-			IntPtr unicodeString = Marshal.StringToHGlobalUni(GetGcHandleString((GcHandleSlot*)(data + ScopedStringValueOffset)));
-			*(IntPtr*)(data + ScopedStringUnicodeOffset) = unicodeString;
+			*(IntPtr*)(data + ScopedStringUnicodeOffset) = Marshal.StringToHGlobalUni(GetGcHandleString((GcHandleSlot*)(data + ScopedStringValueOffset)));
 		}
 
 		return (char*)*(IntPtr*)(data + ScopedStringUnicodeOffset);
@@ -260,8 +258,7 @@ internal partial class Module1
 	{
 		if (NamedViewToolManager.SourceType.LINK_TREE == *(NamedViewToolManager.SourceType*)manager && null != treeNode)
 		{
-			string treeNodePath = treeNode.GetPathName();
-			return treeNode.GetTree().GetName() + treeNodePath;
+			return treeNode.GetTree().GetName() + treeNode.GetPathName();
 		}
 
 		return string.Empty;
@@ -282,9 +279,7 @@ internal partial class Module1
 
 		if (0 == linkManager.ReadActiveProjectLinkTree(ref linkTree, true))
 		{
-			string treePath = new string(path);
-
-			ILinkTreeNode treeNode = linkTree.FindNode(treePath, false);
+			ILinkTreeNode treeNode = linkTree.FindNode(new string(path), false);
 
 			if (null != treeNode)
 				SelectLinkNode(manager, treeNode);
@@ -341,9 +336,8 @@ internal partial class Module1
 
 	internal static unsafe LinkGcSlot* SetRowLink(LinkGcSlot* target, LinkGcSlot* source)
 	{
-		ILink link = GetRowLink(source);
 		GCHandle handle = HandleAt(target);
-		handle.Target = link;
+		handle.Target = GetRowLink(source);
 		return target;
 	}
 
