@@ -15,9 +15,9 @@ partial class NamedViewLinkTreeCreator
     private const int RootNameStringId = 9;
 
     /// <summary>
-    /// Resource id of the format of the active model's name in the tree.
+    /// Resource id of the format of the active file's name in the tree.
     /// </summary>
-    private const int ActiveModelFormatStringId = 10;
+    private const int ActiveFileFormatStringId = 10;
 
     /// <summary>
     /// Resource id of the format of the bookmark files' name in the tree.
@@ -53,7 +53,7 @@ partial class NamedViewLinkTreeCreator
         ILinkTreeLeaf leaf = m_linkTree.CreateLeaf(file, file.GetTreeNode().GetHandler(), branch);
         MSDocumentMoniker moniker = ((IFileDescriptor)file).CreateMonikerObject();
 
-        linkTreeName = string.Format(Module1.GetResourceString(ActiveModelFormatStringId), moniker.GetShortDisplayName());
+        linkTreeName = string.Format(Module1.GetResourceString(ActiveFileFormatStringId), moniker.GetShortDisplayName());
         leaf.SetName(linkTreeName);
         if (null != moniker)
         {

@@ -302,7 +302,7 @@ partial class SavedViewApplyForm : Bentley.MicroStation.WinForms.Adapter
         return 0 != ((GetApplyFlags(prefs) >> bit) & 1);
     }
 
-    #region ThouseEventHandlers 
+    #region EventHandlers 
     private void OnSavedViewComboBoxSelectionChanged(Object sender, EventArgs args)
     {
         // get name of saved view and store it in m_applySettings.
